@@ -28,6 +28,7 @@ namespace com.solvora.opencv
             #region 逐一比對每個位置
             double bestScore = double.NegativeInfinity;
             Point bestLoc = new Point(-1, -1);
+            double[] window = new double[targetSize];
             for (int y = 0; y + target.Height <= source.Height; y++)
             {
                 for (int x = 0; x + target.Width <= source.Width; x++)
@@ -35,7 +36,8 @@ namespace com.solvora.opencv
                     double sourceMean = 0;
                     for (int i = 0; i < targetSize; i++)
                     {
-                        sourceMean += source.Data[(y + i / target.Width) * source.Width + x + i % target.Width];
+                        window[i] = source.Data[(y + i / target.Width) * source.Width + x + i % target.Width];
+                        sourceMean += window[i];
                     }
                     sourceMean /= targetSize;
 
@@ -43,7 +45,7 @@ namespace com.solvora.opencv
                     double sourceSquares = 0;
                     for (int i = 0; i < targetSize; i++)
                     {
-                        double s = source.Data[(y + i / target.Width) * source.Width + x + i % target.Width] - sourceMean;
+                        double s = window[i] - sourceMean;
                         product += s * (target.Data[i] - targetMean);
                         sourceSquares += s * s;
                     }
