@@ -45,9 +45,9 @@ namespace com.solvora.opencv
                     double sourceSquares = 0;
                     for (int i = 0; i < targetSize; i++)
                     {
-                        double s = window[i] - sourceMean;
-                        product += s * (target.Data[i] - targetMean);
-                        sourceSquares += s * s;
+                        double deviation = window[i] - sourceMean;
+                        product += deviation * (target.Data[i] - targetMean);
+                        sourceSquares += deviation * deviation;
                     }
 
                     // A flat window or target scores NaN, never the best.
